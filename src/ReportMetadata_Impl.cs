@@ -106,7 +106,11 @@ namespace QuabeVex.DevPartner.CustomReports
 
       public virtual IEnumerator<IReportMetadataProperty> GetEnumerator()
       {
-        foreach (XmlNode n in _meta.FetchNodeList("meta:Property"))
+        // Metadata created without a node has no list, and so no properties.
+        XmlNodeList nodes = _meta.FetchNodeList("meta:Property");
+        if (nodes == null)
+          yield break;
+        foreach (XmlNode n in nodes)
           yield return new _Property_Impl(n, _meta);
       }
 

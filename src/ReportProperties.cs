@@ -186,11 +186,15 @@ namespace QuabeVex.DevPartner.CustomReports
 
     internal static XmlDocument _CreateXmlDocument(IReportProperties p)
     {
-      string prefix = _PREFIX;
-      string ns = _NAMESPACE;
       // A copy of the attribute lists is taken, so the document is built from a snapshot of the
       // attributes.
-      IDictionary<string, List<string>> clone = _CloneAttributes(p);
+      return _CreateXmlDocument(p, _NAMESPACE, _CloneAttributes(p));
+    }
+
+    internal static XmlDocument _CreateXmlDocument(IReportProperties p, string ns,
+      IDictionary<string, List<string>> clone)
+    {
+      string prefix = _PREFIX;
 
       XmlDocument doc = new XmlDocument();
       doc.AppendChild(doc.CreateXmlDeclaration("1.0", "UTF-8", null));
