@@ -378,8 +378,9 @@ namespace QuabeVex.DevPartner.CustomReports
 
     static Uri _CurrentDirectoryUri()
     {
-      // The trailing separator (a backslash on Windows, a slash elsewhere) makes the directory count
-      // as a base, so that resolving "r.xsl" against it gives C:\dir\r.xsl rather than C:\r.xsl.
+      // The trailing separator (a backslash on Windows, a slash elsewhere) makes the directory
+      // count as a base, so that resolving "r.xsl" against it gives C:\dir\r.xsl rather than
+      // C:\r.xsl.
       return new Uri(Environment.CurrentDirectory + Path.DirectorySeparatorChar);
     }
 

@@ -89,9 +89,10 @@ namespace Saxon.Api
       {
         // The line names the template by its match, or else its name, for example
         // 'xsl:template match="/" line 3'.
-        XElement message = new XElement(_XSL + "message", string.Format("{0}xsl:template {1} line {2}",
-          _TRACE_MARK, template.Attribute("match") ?? template.Attribute("name"),
-          ((IXmlLineInfo)template).LineNumber));
+        XElement message = new XElement(_XSL + "message",
+          string.Format("{0}xsl:template {1} line {2}", _TRACE_MARK,
+            template.Attribute("match") ?? template.Attribute("name"),
+            ((IXmlLineInfo)template).LineNumber));
         // xsl:param must stay first in a template, so the message goes after the last of them.
         XElement param = template.Elements(_XSL + "param").LastOrDefault();
         if (param != null)

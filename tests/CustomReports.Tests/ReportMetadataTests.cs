@@ -114,7 +114,8 @@ namespace QuabeVex.DevPartner.CustomReports.Tests
 
   static class PropertyEnumeratorExtensions
   {
-    public static List<IReportMetadataProperty> ToList(this IReportMetadataPropertyEnumerator properties)
+    public static List<IReportMetadataProperty> ToList(
+      this IReportMetadataPropertyEnumerator properties)
     {
       List<IReportMetadataProperty> list = new List<IReportMetadataProperty>();
       foreach (IReportMetadataProperty p in properties)

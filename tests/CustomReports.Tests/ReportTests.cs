@@ -22,7 +22,8 @@ namespace QuabeVex.DevPartner.CustomReports.Tests
 
     // Writes the value of each property, in order, as "name=value;".
     const string _LIST = "<xsl:template match='/'><xsl:for-each select='*/*'>"
-      + "<xsl:value-of select='concat(@name, \"=\", @value, \";\")'/></xsl:for-each></xsl:template>";
+      + "<xsl:value-of select='concat(@name, \"=\", @value, \";\")'/>"
+      + "</xsl:for-each></xsl:template>";
 
     Report _NewReport(string body, params string[] pairs)
     {
@@ -159,7 +160,8 @@ namespace QuabeVex.DevPartner.CustomReports.Tests
     [Fact]
     public void Render_StaticErrors_ReportTheCompilersErrors()
     {
-      Report report = _NewReport("<xsl:template match='/'><xsl:value-of select='(('/></xsl:template>");
+      Report report = _NewReport(
+        "<xsl:template match='/'><xsl:value-of select='(('/></xsl:template>");
 
       ReportError err = Assert.Throws<ReportError>(() => report.Render());
       Assert.Null(err.InnerException);
