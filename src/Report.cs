@@ -99,10 +99,16 @@ namespace QuabeVex.DevPartner.CustomReports
           ReportMetadata.Create(args.Template).PropertiesNamespace);
         doc = _NewDestination(args.Destination);
 
-        xslt.Run(doc);
-        // The destination is closed only after Run returns, so the output file is complete before
-        // AfterRender fires.
-        doc.Close();
+        try
+        {
+          xslt.Run(doc);
+        }
+        finally
+        {
+          // The destination is closed only after Run returns, so the output file is complete
+          // before AfterRender fires; it is closed when Run fails as well.
+          doc.Close();
+        }
 
         _Fire(_AfterRender, args);
       }
@@ -345,6 +351,10 @@ namespace QuabeVex.DevPartner.CustomReports
         // The compiler's error list is reported in place of the exception that was thrown, so the
         // caller sees every static error.
         throw new ReportError((IList<StaticError>)compiler.ErrorList);
+      }
+      finally
+      {
+        reader.Close();
       }
       XsltTransformer xslt = exec.Load();
       // Every template receives a "locale" parameter set to the current culture name, for example

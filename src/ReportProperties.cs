@@ -214,7 +214,9 @@ namespace QuabeVex.DevPartner.CustomReports
         attr.Value = kv.Value;
         prop.Attributes.Append(attr);
 
-        if (clone.ContainsKey(kv.Key))
+        // A list left empty by RemoveAttribute writes no attributes, as reading "" back would add
+        // one empty attribute.
+        if (clone.ContainsKey(kv.Key) && clone[kv.Key].Count > 0)
         {
           List<string> attrs = clone[kv.Key];
 

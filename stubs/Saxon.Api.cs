@@ -163,7 +163,6 @@ namespace Saxon.Api
       }
       catch (XsltException err)
       {
-        destination.Close();
         throw new DynamicError(err);
       }
     }
