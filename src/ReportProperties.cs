@@ -86,7 +86,7 @@ namespace QuabeVex.DevPartner.CustomReports
       {
         case _NAMESPACE:
           return _CreateXmlDocument(this);
-        case "urn:Pelvevel:DevPartner:CustomReports:ReportProperties:1.0":
+        case ReportProperties_1_0._NAMESPACE:
           return ReportProperties_1_0._CreateXmlDocument(this);
       }
       return _CreateXmlDocument(this);
@@ -124,7 +124,7 @@ namespace QuabeVex.DevPartner.CustomReports
         case _NAMESPACE:
           _CreateHelper(p, doc);
           break;
-        case "urn:Pelvevel:DevPartner:CustomReports:ReportProperties:1.0":
+        case ReportProperties_1_0._NAMESPACE:
           ReportProperties_1_0._CreateHelper(p, doc);
           break;
         default:
