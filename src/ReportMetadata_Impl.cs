@@ -86,9 +86,7 @@ namespace QuabeVex.DevPartner.CustomReports
             _meta.FetchNode(_node, "meta:FileDescription");
           // A description object is always returned, even when the element is missing. Its getters
           // then return null.
-          IReportMetadataFileDescription desc =
-            new _FileDescription_Impl(node, _meta);
-          return desc;
+          return new _FileDescription_Impl(node, _meta);
         }
       }
 

@@ -71,7 +71,7 @@ namespace QuabeVex.DevPartner.CustomReports
     /// <exception cref="XmlException">
     /// This function may throw XmlException.
     /// </exception>
-    public System.Xml.XmlDocument ToXmlDocument()
+    public XmlDocument ToXmlDocument()
     {
       return _CreateXmlDocument(this);
     }
@@ -79,7 +79,7 @@ namespace QuabeVex.DevPartner.CustomReports
     /// <exception cref="XmlException">
     /// This function may throw XmlException.
     /// </exception>
-    public System.Xml.XmlDocument ToXmlDocument(string namespaceUri)
+    public XmlDocument ToXmlDocument(string namespaceUri)
     {
       // An unknown namespace falls back to the 2.0 layout.
       switch (namespaceUri)
@@ -149,11 +149,8 @@ namespace QuabeVex.DevPartner.CustomReports
       : base(p)
     {
       foreach (KeyValuePair<string, IList<string>> kv in p.Attributes)
-      {
-        string name = kv.Key;
         foreach (string attr in kv.Value)
-          AddAttribute(name, attr);
-      }
+          AddAttribute(kv.Key, attr);
     }
 
     internal static void _CreateHelper(IReportProperties p, XmlDocument doc)
@@ -194,16 +191,14 @@ namespace QuabeVex.DevPartner.CustomReports
     internal static XmlDocument _CreateXmlDocument(IReportProperties p, string ns,
       IDictionary<string, List<string>> clone)
     {
-      string prefix = _PREFIX;
-
       XmlDocument doc = new XmlDocument();
       doc.AppendChild(doc.CreateXmlDeclaration("1.0", "UTF-8", null));
-      XmlElement props = doc.CreateElement(prefix, "Properties", ns);
+      XmlElement props = doc.CreateElement(_PREFIX, "Properties", ns);
       doc.AppendChild(props);
 
       foreach (KeyValuePair<string, string> kv in p)
       {
-        XmlElement prop = doc.CreateElement(prefix, "Property", ns);
+        XmlElement prop = doc.CreateElement(_PREFIX, "Property", ns);
         props.AppendChild(prop);
 
         XmlAttribute attr = doc.CreateAttribute("name");
