@@ -305,7 +305,7 @@ namespace QuabeVex.DevPartner.CustomReports
     #endregion
 
     #region internal  method
-    internal new static IReportMetadata Create()
+    internal static IReportMetadata Create()
     {
       return new ReportMetadata_Impl(null);
     }

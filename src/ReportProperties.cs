@@ -106,7 +106,7 @@ namespace QuabeVex.DevPartner.CustomReports
     }
 
     // ------------------------static methods--------------------------------
-    public new static IReportProperties Create()
+    public static IReportProperties Create()
     {
       return new ReportProperties();
     }
